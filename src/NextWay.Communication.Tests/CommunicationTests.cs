@@ -156,6 +156,7 @@ namespace NextWay.Communication.Tests
         [Test]
         public void SendSMSInSyncMode()
         {
+            Assert.IsTrue(SendSMS(AcknowledgeTypeEnum.None, false));
         }
 
         /*
@@ -176,6 +177,7 @@ namespace NextWay.Communication.Tests
         [Test]
         public void SendMailInSyncMode()
         {
+            Assert.IsTrue(SendMail(AcknowledgeTypeEnum.None, false));
         }
 
         /*
@@ -185,6 +187,7 @@ namespace NextWay.Communication.Tests
         [Test]
         public void SendMailInAsyncMode()
         {
+            Assert.IsTrue(SendMail(AcknowledgeTypeEnum.None, true));
         }
 
         #endregion
@@ -223,12 +226,12 @@ namespace NextWay.Communication.Tests
         /// </summary>
         private bool SendMail(AcknowledgeTypeEnum acknowledge, bool isAsyncCall)
         {
-            MailMessage message = new MailMessage() { Sender = new MailContact() { EmailAddress = "" } };
+            MailMessage message = new MailMessage() { Sender = new MailContact() { EmailAddress = "platform@nextway.example" } };
 
-            message.Receivers.Add(new MailContact() { EmailAddress = "" });
-            message.Receivers.Add(new MailContact() { EmailAddress = "" });
+            message.Receivers.Add(new MailContact() { EmailAddress = "first@acmeinc.example" });
+            message.Receivers.Add(new MailContact() { EmailAddress = "second@widgetcorp.example" });
 
-            message.Attachments.Add(new MailAttachment() { FileId = "", Name = "" });
+            message.Attachments.Add(new MailAttachment() { FileId = "test-attachment.txt", Name = "Attachment.txt" });
 
 
             message.Subject = "Testing Mail";
@@ -446,5 +449,56 @@ namespace NextWay.Communication.Tests
             }
 
         }
+
+        #region Error paths
+
+        private static BusinessTransaction OpenTransaction(string trxMessageId)
+        {
+            return new BusinessTransaction(trxMessageId, new ApplicationInfo { ClientApplicationName = CommonSettings.ApplicationName, ClientApplicationDateTime = DateTime.UtcNow }, new SessionInfo { ResponsibleUser = CommonSettings.SystemUserCode, LoggedCompanyCode = CommonSettings.SystemCompanyCode }, new ProcessInfo());
+        }
+
+        [Test]
+        public void SendNIEToReceiverWithoutOrganizationCodeFails()
+        {
+            long recipientId;
+            using (OpenTransaction("SendNIEWithoutOrganizationCode TEST"))
+            {
+                Assert.IsFalse(SendNIEMessageInternal("Acmeinc", null, "Test unroutable", false, AcknowledgeTypeEnum.ReceivedInRecipientPlatformAndDelivered, out recipientId));
+                Assert.IsNull(CommunicationAddress.Repository.GetById(recipientId).AcknowledgeTimestamp);
+            }
+        }
+
+        [Test]
+        public void SendNIEInSyncModeWithoutAcknowledgeLeavesNoTimestamp()
+        {
+            long recipientId;
+            using (OpenTransaction("SendNIEWithoutAcknowledge TEST"))
+            {
+                Assert.IsTrue(SendNIEMessageInternal("Acmeinc", "WidgetCorp", "Test no ACK", false, AcknowledgeTypeEnum.None, out recipientId));
+                Assert.IsNull(CommunicationAddress.Repository.GetById(recipientId).AcknowledgeTimestamp);
+            }
+        }
+
+        [Test]
+        public void SendSMSRefusedByGatewayFails()
+        {
+            using (OpenTransaction("SendSMSRefused TEST"))
+            {
+                Assert.IsFalse(new ClientDispatcher().SendSMS("NextWay Platform", new List<string>(), "No receiver", AcknowledgeTypeEnum.None, false));
+            }
+        }
+
+        [Test]
+        public void SendMailToEmptyAddressFails()
+        {
+            var message = new MailMessage { Sender = new MailContact { EmailAddress = "platform@nextway.example" }, Subject = "Testing Mail" };
+            message.Receivers.Add(new MailContact { EmailAddress = "" });
+            using (OpenTransaction("SendMailToEmptyAddress TEST"))
+            {
+                Assert.IsFalse(new ClientDispatcher().SendMail(CommonSettings.SystemCompanyCode, CommonSettings.SystemUserCode, message, AcknowledgeTypeEnum.None, false));
+            }
+        }
+
+        #endregion
     }
 }

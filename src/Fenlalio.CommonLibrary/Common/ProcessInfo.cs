@@ -1,0 +1,6 @@
+namespace Fenlalio.CommonLibrary.Common
+{
+    public class ProcessInfo
+    {
+    }
+}

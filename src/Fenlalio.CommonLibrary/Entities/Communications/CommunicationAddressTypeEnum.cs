@@ -1,0 +1,7 @@
+namespace Fenlalio.CommonLibrary.Entities.Communications
+{
+    public enum CommunicationAddressTypeEnum
+    {
+        Application
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Fenlalio.CommonLibrary.Entities
+{
+    public abstract class Entity
+    {
+        public long Id { get; set; }
+        public Guid GlobalIdentifier { get; set; }
+    }
+}

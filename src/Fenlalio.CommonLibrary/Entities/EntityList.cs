@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Fenlalio.CommonLibrary.Entities
+{
+    public class EntityList<T> : List<T>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fenlalio.CommonLibrary.Entities.Messages
+{
+    public enum MailPriorityEnum
+    {
+        Low,
+        Normal,
+        High
+    }
+}

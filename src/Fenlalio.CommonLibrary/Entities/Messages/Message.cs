@@ -1,0 +1,7 @@
+namespace Fenlalio.CommonLibrary.Entities.Messages
+{
+    public class Message
+    {
+        public string Subject { get; set; }
+    }
+}
