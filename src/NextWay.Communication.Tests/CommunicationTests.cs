@@ -458,6 +458,17 @@ namespace NextWay.Communication.Tests
         }
 
         [Test]
+        public void SendToBASEAndINCMInSyncModeAreAccepted()
+        {
+            using (OpenTransaction("SendToBASEAndINCM TEST"))
+            {
+                var client = new ClientDispatcher();
+                Assert.IsTrue(client.SendToBASE("Acme, inc.", "User Acme, inc.", CommunicationsHelper.BASEOperationEnum.CreateProcedure, CommunicationsHelper.BASEModeEnum.SimplifiedProcedureCreation, "PT1.REQ.2", false));
+                Assert.IsTrue(client.SendToINCM("Acme, inc.", "User Acme, inc.", CommunicationsHelper.INCMOperationEnum.NovoActo, "1", false));
+            }
+        }
+
+        [Test]
         public void SendNIEToReceiverWithoutOrganizationCodeFails()
         {
             long recipientId;
