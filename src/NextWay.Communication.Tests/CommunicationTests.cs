@@ -294,18 +294,17 @@ namespace NextWay.Communication.Tests
             {
                 var senderOrgName = "Acme, inc.";
                 var senderUser = "User Acme, inc.";
-                // The value passed as destNIPC is an operation enum, not a number.
-                var destNIPC = CommunicationsHelper.BASEOperationEnum.CreateProcedure;
+                var operation = CommunicationsHelper.BASEOperationEnum.CreateProcedure;
                 var destMode = CommunicationsHelper.BASEModeEnum.SimplifiedProcedureCreation;
                 // In async mode the batch id is the operation's name, so every run sends the same
                 // id.
-                var requestBatchId = destNIPC.ToString();
+                var requestBatchId = operation.ToString();
 
                 ClientDispatcher client = new ClientDispatcher();
 
                 // The last argument, true, makes this the async call. No result is asserted, so
                 // the test fails only if an exception is thrown.
-                client.SendToBASE(senderOrgName, senderUser, destNIPC, destMode, requestBatchId, true);
+                client.SendToBASE(senderOrgName, senderUser, operation, destMode, requestBatchId, true);
             }
 
 
@@ -325,7 +324,7 @@ namespace NextWay.Communication.Tests
             {
                 var senderOrgName = "Acme, inc.";
                 var senderUser = "User Acme, inc.";
-                var destNIPC = CommunicationsHelper.BASEOperationEnum.CreateProcedure;
+                var operation = CommunicationsHelper.BASEOperationEnum.CreateProcedure;
                 var destMode = CommunicationsHelper.BASEModeEnum.SimplifiedProcedureCreation;
                 // In sync mode a fixed literal batch id is used instead of the operation name.
                 var requestBatchId = "PT1.REQ.2";
@@ -334,7 +333,7 @@ namespace NextWay.Communication.Tests
 
                 // The sync call, with false as the last argument. Again no result is checked, so
                 // only an exception fails the test.
-                client.SendToBASE(senderOrgName, senderUser, destNIPC, destMode, requestBatchId, false);
+                client.SendToBASE(senderOrgName, senderUser, operation, destMode, requestBatchId, false);
             }
         }
 
@@ -351,14 +350,14 @@ namespace NextWay.Communication.Tests
             {
                 var senderOrgName = "Acme, inc.";
                 var senderUser = "User Acme, inc.";
-                var destNIPC = CommunicationsHelper.INCMOperationEnum.GetAnuncio;
+                var operation = CommunicationsHelper.INCMOperationEnum.GetAnuncio;
                 // requestId is the enum's numeric value, so each operation always sends the same
                 // request id as text.
-                long requestId = (long)destNIPC;
+                long requestId = (long)operation;
 
                 ClientDispatcher client = new ClientDispatcher();
 
-                client.SendToINCM(senderOrgName, senderUser, destNIPC, requestId.ToString(), true);
+                client.SendToINCM(senderOrgName, senderUser, operation, requestId.ToString(), true);
             }
 
         }
@@ -377,14 +376,14 @@ namespace NextWay.Communication.Tests
             {
                 var senderOrgName = "Acme, inc.";
                 var senderUser = "User Acme, inc.";
-                var destNIPC = CommunicationsHelper.INCMOperationEnum.GetAnuncio;
-                long requestId = (long)destNIPC;
+                var operation = CommunicationsHelper.INCMOperationEnum.GetAnuncio;
+                long requestId = (long)operation;
 
                 ClientDispatcher client = new ClientDispatcher();
 
                 // This is the sync counterpart of the call above, with the same operation and the
                 // same request id.
-                client.SendToINCM(senderOrgName, senderUser, destNIPC, requestId.ToString(), false);
+                client.SendToINCM(senderOrgName, senderUser, operation, requestId.ToString(), false);
             }
         }
 
@@ -399,12 +398,12 @@ namespace NextWay.Communication.Tests
                 var senderUser = "User Acme, inc.";
                 // Same pattern as GetAnuncio. Only the operation changes, and with it the request
                 // id.
-                var destNIPC = CommunicationsHelper.INCMOperationEnum.NovoActo;
-                long requestId = (long)destNIPC;
+                var operation = CommunicationsHelper.INCMOperationEnum.NovoActo;
+                long requestId = (long)operation;
 
                 ClientDispatcher client = new ClientDispatcher();
 
-                client.SendToINCM(senderOrgName, senderUser, destNIPC, requestId.ToString(), true);
+                client.SendToINCM(senderOrgName, senderUser, operation, requestId.ToString(), true);
             }
 
         }
@@ -420,12 +419,12 @@ namespace NextWay.Communication.Tests
             {
                 var senderOrgName = "Acme, inc.";
                 var senderUser = "User Acme, inc.";
-                var destNIPC = CommunicationsHelper.INCMOperationEnum.RectificacaoActo;
-                long requestId = (long)destNIPC;
+                var operation = CommunicationsHelper.INCMOperationEnum.RectificacaoActo;
+                long requestId = (long)operation;
 
                 ClientDispatcher client = new ClientDispatcher();
 
-                client.SendToINCM(senderOrgName, senderUser, destNIPC, requestId.ToString(), true);
+                client.SendToINCM(senderOrgName, senderUser, operation, requestId.ToString(), true);
             }
 
         }
@@ -440,12 +439,12 @@ namespace NextWay.Communication.Tests
             {
                 var senderOrgName = "Acme, inc.";
                 var senderUser = "User Acme, inc.";
-                var destNIPC = CommunicationsHelper.INCMOperationEnum.ContinuarActo;
-                long requestId = (long)destNIPC;
+                var operation = CommunicationsHelper.INCMOperationEnum.ContinuarActo;
+                long requestId = (long)operation;
 
                 ClientDispatcher client = new ClientDispatcher();
 
-                client.SendToINCM(senderOrgName, senderUser, destNIPC, requestId.ToString(), true);
+                client.SendToINCM(senderOrgName, senderUser, operation, requestId.ToString(), true);
             }
 
         }
