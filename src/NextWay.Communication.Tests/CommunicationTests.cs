@@ -18,7 +18,7 @@ namespace NextWay.Communication.Tests
     [TestFixture]
     public class CommunicationTests
     {
-        #region NIE ASYNC
+        #region NIE, SMS and Mail
 
         /*
          * SEND NIE - SYNC
